@@ -1,5 +1,4 @@
 using CleaningManager.BaseClasses;
-using CleaningManager.Droid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
