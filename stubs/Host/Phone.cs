@@ -16,6 +16,7 @@ public static class Phone
     public static App Start(string propertiesPath)
     {
         Loop = new MainLoop();
+        Alerts.Clear();
         SynchronizationContext.SetSynchronizationContext(Loop);
         Device.PlatformServices = new Platform();
         DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
@@ -53,6 +54,7 @@ public static class Phone
     // Each command starts with the touch hook and ends when the app is idle again.
     static void Act(Action action)
     {
+        SynchronizationContext.SetSynchronizationContext(Loop);
         CleaningManager.App.ip.ActivityOccurred();
         action();
         Loop.RunUntilIdle();
