@@ -13,7 +13,7 @@ public static class Phone
     static readonly object alertSubscriber = new();
 
     /// <summary>Sets the platform up on this thread and loads the app, its Properties kept in propertiesPath.</summary>
-    public static App Start(string propertiesPath)
+    public static void Start(string propertiesPath)
     {
         Loop = new MainLoop();
         Alerts.Clear();
@@ -35,7 +35,6 @@ public static class Phone
         Enable(app.MainPage);
         app.DescendantAdded += (s, e) => Enable(e.Element);
         Loop.RunUntilIdle();
-        return app;
     }
 
     static void Enable(Element element)

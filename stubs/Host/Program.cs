@@ -10,7 +10,8 @@ string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 {
     string[] words = line.Trim().Split(' ', 3);
-    View control = words.Length > 1 && int.TryParse(words[1], out int n) && n >= 1 && n <= Phone.Controls().Count ? Phone.Controls()[n - 1] : null;
+    List<View> controls = Phone.Controls();
+    View control = words.Length > 1 && int.TryParse(words[1], out int n) && n >= 1 && n <= controls.Count ? controls[n - 1] : null;
     if (control == null && words[0] is "tap" or "type" or "pick" or "date")
     {
         Console.WriteLine("no such control: " + line);
