@@ -25,17 +25,17 @@ namespace CleaningManager.BaseClasses
         {
             App.mp = this;
             // Loaded before the tabs are built, since home and AboutPage read them in their constructors.
-            m_szName = Setting("Name", m_szName);
-            m_szColour = Setting("Colour", m_szColour);
-            m_szImage = Setting("Image", m_szImage);
-            m_szServer = Setting("Server", m_szServer);
-            m_szPIN = Setting("PIN", m_szPIN);
+            m_szName = Kept("Name", m_szName);
+            m_szColour = Kept("Colour", m_szColour);
+            m_szImage = Kept("Image", m_szImage);
+            m_szServer = Kept("Server", m_szServer);
+            m_szPIN = Kept("PIN", m_szPIN);
 
             Children.Add(new NavigationPage(new home()) { Title = "Home" });
             Children.Add(new NavigationPage(new AboutPage()) { Title = "About" });
         }
 
-        string Setting(string szKey, string szDefault)
+        string Kept(string szKey, string szDefault)
         {
             return Application.Current.Properties.ContainsKey(szKey) ? Application.Current.Properties[szKey] as string : szDefault;
         }
@@ -47,7 +47,7 @@ namespace CleaningManager.BaseClasses
         {
             if (bOffline)
             {
-                fnReturn(szTable != null && Application.Current.Properties.ContainsKey(szTable) ? Application.Current.Properties[szTable] as string : null);
+                fnReturn(szTable == null ? null : Kept(szTable, null));
                 return;
             }
             CallServer(szFunction, fnReturn, bRetry, null, false);
