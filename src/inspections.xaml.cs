@@ -119,6 +119,10 @@ namespace CleaningManager.Views
 
         private void Save_Tapped(object sender, EventArgs ea)
         {
+            // Nothing can be saved until the inspection list has loaded and one is chosen.
+            if (szInspectionRows == null || cbInspections.SelectedIndex < 0)
+                return;
+
             string szItems = "";
 
             foreach(insp it in items)
