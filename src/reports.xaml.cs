@@ -59,13 +59,13 @@ namespace CleaningManager.Views
                     szXml = szXml.Substring(0, nBodyEnd + 7);
                     XDocument doc = XDocument.Parse(szXml);
                     XElement root = doc.Descendants().ElementAt(0);
-                    int nRow = 0;
                     mainPanel.Children.Clear();
                     foreach (XElement element in root.Descendants())
                     {
                         if (element.Name == "table")
                         {
                             Grid grid = new Grid();
+                            int nRow = 0;
                             grid.BackgroundColor = Color.White;
                             grid.Margin = new Thickness(0);
                             grid.ColumnSpacing = 0;
@@ -175,7 +175,10 @@ namespace CleaningManager.Views
                 szData = szData + "EmailQueueStatus:::" + email.Status + ";;;";
                 App.mp.CallServerFunctionRetry("AddSQLData?TID=60119&szSQL=" + App.Encrypt(szData), false, new Func<string, bool>(HandleSaveEmail), false, null, false);
             }
-            DisplayAlert("email", "email queued to send", "Close");
+            if (eql.Count > 0)
+                DisplayAlert("email", "email queued to send", "Close");
+            else
+                DisplayAlert("email", "no email addresses to send to", "Close");
             return szResult;
         }
     }

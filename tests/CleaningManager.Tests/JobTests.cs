@@ -165,6 +165,13 @@ public class JobTests : AppTest
         Assert.Equal("Poor", ((Picker)Items()[0].Children[1]).SelectedItem);
         Assert.Equal("no soap", ((Entry)Items()[2].Children[1]).Text);
         Assert.EndsWith(" - Anna Smith", Find<Label>("lblLast").Text);
+
+        // With no inspection list, Save does nothing.
+        Tap("btnBack");
+        StopServer();
+        Tap("btnContracts");
+        Tap("btnSave");
+        Assert.Equal("Communications Problem: Server not found", Alert);
     }
 
     [Fact]
@@ -217,6 +224,12 @@ public class JobTests : AppTest
         var cells = Find<StackLayout>("mainPanel").Children.Cast<Grid>().Single().Children.Cast<Label>().Select(l => l.Text).ToList();
         Assert.Equal(new[] { "Date", "Inspection", "Staff", "Item", "Result" }, cells.Take(5));
         Assert.Contains("Poor", cells);
+
+        // Each table of a reply gets its own columns and starts at the first row.
+        ((reports)Phone.Current).HandleReturn("<body><table><tr><td>a</td></tr></table><table><tr><td>b</td><td>c</td></tr></table></body>");
+        Grid second = Find<StackLayout>("mainPanel").Children.Cast<Grid>().Last();
+        Assert.Equal(2, second.ColumnDefinitions.Count);
+        Assert.Equal(0, Grid.GetRow(second.Children[0]));
     }
 
     [Fact]
