@@ -89,8 +89,7 @@ namespace CleaningManager.BaseClasses
             {
                 if (bRequeue)
                 {
-                    Application.Current.Properties.TryGetValue("SaveInspection", out object oQueue);
-                    Application.Current.Properties["SaveInspection"] = (oQueue as string) + szFunction + "%%%";
+                    Application.Current.Properties["SaveInspection"] = Kept("SaveInspection", "") + szFunction + "%%%";
                 }
                 fnReturn.Target?.GetType().GetMethod("HandleFail")?.Invoke(fnReturn.Target, new object[] { new FailData() });
             }
