@@ -22,7 +22,7 @@ namespace CleaningManager.Views
             BrandPage();
             DateFrom.Date = DateTime.Now.Date.AddDays(-6);
             DateTo.Date = DateTime.Now.Date;
-            App.mp.CallServerFunctionRetry("GetSQLData?TID=60029&szSQL=" + App.Encrypt("select AlarmsEmailSettingTo from TEMPLATE_60029 order by AlarmsEmailSettingTo"), false, new Func<string, bool>(HandleEmail), true, "TGetSQL", false);
+            App.mp.CallServerFunctionRetry("GetSQLData?TID=60029&szSQL=" + App.Encrypt("select AlarmsEmailSettingTo from TEMPLATE_60029 order by AlarmsEmailSettingTo"), false, HandleEmail, true, "TGetSQL", false);
         }
 
         public void BrandPage()
@@ -136,8 +136,7 @@ namespace CleaningManager.Views
 
         private string GetHtmlShell()
         {
-            string szHtml = "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\"><html xmlns=\"http://www.w3.org/1999/xhtml\" ><head>    <title>Timesheet Report</title></head></html>";
-            return szHtml;
+            return "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\"><html xmlns=\"http://www.w3.org/1999/xhtml\" ><head>    <title>Timesheet Report</title></head></html>";
         }
 
         private void Back_Tapped(object sender, EventArgs e)
@@ -148,13 +147,13 @@ namespace CleaningManager.Views
         private void Create_Tapped(object sender, EventArgs e)
         {
             sendMail = false;
-            App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, new Func<string, bool>(HandleReturn), true, "TGetInspectionReport", false);
+            App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, HandleReturn, true, "TGetInspectionReport", false);
         }
 
         private void CreateEmail_Tapped(object sender, EventArgs e)
         {
             sendMail = true;
-            App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, new Func<string, bool>(HandleReturn), true, "TGetInspectionReport", false);
+            App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, HandleReturn, true, "TGetInspectionReport", false);
         }
 
         public bool HandleSaveEmail(string szIn)
@@ -164,7 +163,6 @@ namespace CleaningManager.Views
 
         public string SendEmail(List<EmailQueue> eql)
         {
-            string szResult = "";
             foreach (EmailQueue email in eql)
             {
                 string szData = "";
@@ -173,13 +171,13 @@ namespace CleaningManager.Views
                 szData = szData + "EmailQueueSubject:::" + email.Subject + ";;;";
                 szData = szData + "EmailQueueBody:::" + email.Body + ";;;";
                 szData = szData + "EmailQueueStatus:::" + email.Status + ";;;";
-                App.mp.CallServerFunctionRetry("AddSQLData?TID=60119&szSQL=" + App.Encrypt(szData), false, new Func<string, bool>(HandleSaveEmail), false, null, false);
+                App.mp.CallServerFunctionRetry("AddSQLData?TID=60119&szSQL=" + App.Encrypt(szData), false, HandleSaveEmail, false, null, false);
             }
             if (eql.Count > 0)
                 DisplayAlert("email", "email queued to send", "Close");
             else
                 DisplayAlert("email", "no email addresses to send to", "Close");
-            return szResult;
+            return "";
         }
     }
 }
