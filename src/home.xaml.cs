@@ -100,7 +100,7 @@ namespace CleaningManager.Views
         {
             if (Application.Current.Properties.ContainsKey("SaveInspection"))
             {
-                if ((string)Xamarin.Forms.Application.Current.Properties["SaveInspection"] == "")
+                if ((string)Application.Current.Properties["SaveInspection"] == "")
                 {
                     DisplayAlert("Upload", "There is no data to upload", "Close");
                     return;

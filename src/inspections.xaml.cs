@@ -92,7 +92,7 @@ namespace CleaningManager.Views
                 string szTry = "";
                 // Reselects the inspection last chosen on this device, which is stored by id under
                 // "Inspection".
-                if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Inspection"))
+                if (Application.Current.Properties.ContainsKey("Inspection"))
                     szTry = Application.Current.Properties["Inspection"] as string;
                 foreach (string[] rws in szInspectionRows)
                 {
@@ -136,21 +136,21 @@ namespace CleaningManager.Views
                     // count. Adding any other view to mainPanel would shift this match.
                     foreach (View chd in mainPanel.Children)
                     {
-                        if (chd.GetType() == typeof(Xamarin.Forms.Grid))
+                        if (chd.GetType() == typeof(Grid))
                         {
                             if (n == it.myID)
                             {
-                                Xamarin.Forms.Grid gr = (Xamarin.Forms.Grid)chd;
+                                Grid gr = (Grid)chd;
                                 foreach (View v in gr.Children)
                                 {
-                                    if (v.GetType() == typeof(Xamarin.Forms.Entry))
+                                    if (v.GetType() == typeof(Entry))
                                     {
-                                        Xamarin.Forms.Entry en = (Xamarin.Forms.Entry)v;
+                                        Entry en = (Entry)v;
                                         szResult = en.Text;
                                     }
-                                    if (v.GetType() == typeof(Xamarin.Forms.Picker))
+                                    if (v.GetType() == typeof(Picker))
                                     {
-                                        Xamarin.Forms.Picker pk = (Xamarin.Forms.Picker)v;
+                                        Picker pk = (Picker)v;
                                         szResult = (string)pk.SelectedItem;
                                     }
 
@@ -179,7 +179,7 @@ namespace CleaningManager.Views
             if (m_bOffline)
             {
                 string szSaveInspection = "";
-                if (Xamarin.Forms.Application.Current.Properties.ContainsKey("SaveInspection"))
+                if (Application.Current.Properties.ContainsKey("SaveInspection"))
                     szSaveInspection = Application.Current.Properties["SaveInspection"] as string;
                 szSaveInspection = szSaveInspection + szUrl + "%%%";
                 Application.Current.Properties["SaveInspection"] = szSaveInspection;
@@ -254,14 +254,12 @@ namespace CleaningManager.Views
                     var root = descendants.ElementAt(0);
                     // Descendants also yields nested OPTIONS and OPTION elements. Only ITEM
                     // elements are handled here; options are read per item below.
-                    IEnumerable<XNode> children = root.Descendants();
+                    IEnumerable<XElement> children = root.Descendants();
                     items = new List<insp>();
                     string szDate = "", szBy = "";
                     int cnt = 0;
-                    foreach (XNode chd in children)
+                    foreach (XElement xe in children)
                     {
-                        XElement xe = (XElement)chd;
-
                         // LASTDATE and LASTSTAFF sit on the root element and describe the last
                         // saved inspection.
                         foreach (XAttribute xa in root.Attributes())
@@ -318,7 +316,7 @@ namespace CleaningManager.Views
                                 // attribute, gives a free-text entry.
                                 if (i.dropDown == "1")
                                 {
-                                    Xamarin.Forms.Picker pk = new Xamarin.Forms.Picker();
+                                    Picker pk = new Picker();
 
                                     foreach (XElement chd2 in xe.Descendants())
                                     {
@@ -348,7 +346,7 @@ namespace CleaningManager.Views
                                 }
                                 else
                                 {
-                                    Xamarin.Forms.Entry en = new Xamarin.Forms.Entry();
+                                    Entry en = new Entry();
 
                                     // For free-text items, the last answer is shown as editable
                                     // text.

@@ -42,10 +42,10 @@ namespace CleaningManager.Views
         public void BrandPage()
         {
 
-            lblCompany.Text = CleaningManager.App.mp.m_szName;
+            lblCompany.Text = App.mp.m_szName;
             // FromHex needs m_szColour in a hex form such as "#930909".
-            btnServiceUsers.BackgroundColor = Color.FromHex(CleaningManager.App.mp.m_szColour);
-            btnLogOut.BackgroundColor = Color.FromHex(CleaningManager.App.mp.m_szColour);
+            btnServiceUsers.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+            btnLogOut.BackgroundColor = Color.FromHex(App.mp.m_szColour);
         }
         private void ServiceUsers_Tapped(object sender, EventArgs e)
         {
