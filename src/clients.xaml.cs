@@ -27,7 +27,7 @@ namespace CleaningManager.Views
             InitializeComponent();
             // Both buttons stay disabled until HandleReturn has filled szClientRows, so a tap
             // cannot index an empty row set.
-            btnContracts.IsEnabled = false;
+            btnInspections.IsEnabled = false;
             btnReports.IsEnabled = false;
 			if(bOffline)
             {
@@ -55,7 +55,7 @@ namespace CleaningManager.Views
 		public void BrandPage()
 		{
 			lblCompany.Text = App.mp.m_szName;
-			btnContracts.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+			btnInspections.BackgroundColor = Color.FromHex(App.mp.m_szColour);
 			btnReports.BackgroundColor = Color.FromHex(App.mp.m_szColour);
 			btnBack.BackgroundColor = Color.FromHex(App.mp.m_szColour);
 		}
@@ -99,7 +99,7 @@ namespace CleaningManager.Views
                 {
                     cbClients.SelectedIndex = 0;
                 }
-                btnContracts.IsEnabled = true;
+                btnInspections.IsEnabled = true;
                 btnReports.IsEnabled = true;
             }
             return true;
@@ -109,7 +109,7 @@ namespace CleaningManager.Views
         {
             Navigation.PopAsync();
         }
-        void Contracts_Tapped(System.Object sender, System.EventArgs e)
+        void Inspections_Tapped(System.Object sender, System.EventArgs e)
         {
             if (szClientRows == null || cbClients.SelectedIndex < 0)
             {
@@ -126,11 +126,11 @@ namespace CleaningManager.Views
             Navigation.PushAsync(new reports(szClientRows[cbClients.SelectedIndex][1], szClientRows[cbClients.SelectedIndex][0]));
         }
 
-        public bool HandleMedical(String szIn)
+        public bool HandleFullNotes(String szIn)
         {
             if (szIn != null)
             {
-                lblMedical.Text = "";
+                lblFullNotes.Text = "";
                 string[][] szKeyRows = App.mp.getReturnedRows(szIn);
                 FormattedString fsTemp = new FormattedString();
                 foreach(string[] szSubRow in szKeyRows)
@@ -163,7 +163,7 @@ namespace CleaningManager.Views
                         }
                     }
                 }
-                lblMedical.FormattedText = fsTemp;
+                lblFullNotes.FormattedText = fsTemp;
             }
             return true;
         }
@@ -208,7 +208,7 @@ namespace CleaningManager.Views
             {
                 // Chained from the general-notes reply rather than issued alongside it, so the
                 // second panel loads only after the first has been filled.
-                App.mp.CallServerFunctionRetry("CMFullNotesEx?nID=" + szClientRows[cbClients.SelectedIndex][1], false, HandleMedical, true, "TCMFullNotes", m_bOffline);
+                App.mp.CallServerFunctionRetry("CMFullNotesEx?nID=" + szClientRows[cbClients.SelectedIndex][1], false, HandleFullNotes, true, "TCMFullNotes", m_bOffline);
             }
             return true;
         }

@@ -44,10 +44,10 @@ namespace CleaningManager.Views
 
             lblCompany.Text = App.mp.m_szName;
             // FromHex needs m_szColour in a hex form such as "#930909".
-            btnServiceUsers.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+            btnSites.BackgroundColor = Color.FromHex(App.mp.m_szColour);
             btnLogOut.BackgroundColor = Color.FromHex(App.mp.m_szColour);
         }
-        private void ServiceUsers_Tapped(object sender, EventArgs e)
+        private void Sites_Tapped(object sender, EventArgs e)
         {
             Navigation.PushAsync(new clients(m_bOffline));
         }

@@ -52,14 +52,14 @@ public abstract class AppTest : IDisposable
     protected static void OpenSites(bool offline)
     {
         Login("Anna Smith", offline);
-        Tap("btnServiceUsers");
+        Tap("btnSites");
     }
 
     /// <summary>Saves the first site's Washrooms inspection with Floors set to floors.</summary>
     protected static void SaveInspection(bool offline, string floors)
     {
         OpenSites(offline);
-        Tap("btnContracts");
+        Tap("btnInspections");
         Phone.Pick((Picker)Items()[0].Children[1], floors);
         Tap("btnSave");
     }

@@ -92,7 +92,7 @@ public class JobTests : AppTest
         Login("ben jones", true);
         Assert.IsType<main>(Phone.Current);
         Assert.Equal(Color.Red, Find<Label>("lblOffline").BackgroundColor);
-        Tap("btnServiceUsers");
+        Tap("btnSites");
         Assert.Equal(3, Find<Picker>("cbClients").Items.Count);
         Assert.Contains("CL-01", string.Concat(Find<Label>("lblNotes").FormattedText.Spans.Select(s => s.Text)));
         Assert.False(Find<Button>("btnReports").IsVisible);
@@ -109,11 +109,11 @@ public class JobTests : AppTest
         IList<Span> data = Find<Label>("lblNotes").FormattedText.Spans;
         Assert.Contains(data, s => s.Text.StartsWith("Client ID") && s.FontAttributes == FontAttributes.Bold);
         Assert.Contains(data, s => s.Text.StartsWith("HO-07") && s.FontAttributes == FontAttributes.None);
-        Assert.Contains("Alarm code", string.Concat(Find<Label>("lblMedical").FormattedText.Spans.Select(s => s.Text)));
+        Assert.Contains("Alarm code", string.Concat(Find<Label>("lblFullNotes").FormattedText.Spans.Select(s => s.Text)));
         Assert.Contains("103:::", (string)Kept["TCMFullData"]);
 
         Tap("btnBack");
-        Tap("btnServiceUsers");
+        Tap("btnSites");
         Assert.Equal("Harbour Offices", Find<Picker>("cbClients").SelectedItem);
         Assert.True(Find<Button>("btnReports").IsVisible);
     }
@@ -140,7 +140,7 @@ public class JobTests : AppTest
     public void InspectionShowsTheChosenInspectionsItems()
     {
         OpenSites(false);
-        Tap("btnContracts");
+        Tap("btnInspections");
         Picker inspections = Find<Picker>("cbInspections");
         Assert.Equal(new[] { "Washrooms", "Offices" }, inspections.Items);
         Phone.Pick(inspections, "Offices");
@@ -149,7 +149,7 @@ public class JobTests : AppTest
         Assert.IsType<Entry>(Items()[2].Children[1]);
 
         Tap("btnBack");
-        Tap("btnContracts");
+        Tap("btnInspections");
         Assert.Equal("Offices", Find<Picker>("cbInspections").SelectedItem);
     }
 
@@ -157,7 +157,7 @@ public class JobTests : AppTest
     public void SaveOnlineStoresTheAnswersAndReloadsThem()
     {
         OpenSites(false);
-        Tap("btnContracts");
+        Tap("btnInspections");
         Phone.Pick((Picker)Items()[0].Children[1], "Poor");
         Phone.Type((Entry)Items()[2].Children[1], "no soap");
         Tap("btnSave");
@@ -169,7 +169,7 @@ public class JobTests : AppTest
         // With no inspection list, Save does nothing.
         Tap("btnBack");
         StopServer();
-        Tap("btnContracts");
+        Tap("btnInspections");
         Tap("btnSave");
         Assert.Equal("Communications Problem: Server not found", Alert);
     }
@@ -249,10 +249,10 @@ public class JobTests : AppTest
     {
         Login("Anna Smith", false);
         StopServer();
-        Tap("btnServiceUsers");
+        Tap("btnSites");
         Assert.Equal("Communications Problem: Server not found", Alert);
         Assert.Empty(Find<Picker>("cbClients").Items);
-        Assert.False(Find<Button>("btnContracts").IsEnabled);
+        Assert.False(Find<Button>("btnInspections").IsEnabled);
     }
 
     [Fact]
