@@ -15,7 +15,7 @@ namespace CleaningManager.Views
         bool m_bOffline;
 
         /// <summary>
-        /// One inspection item as read from the server reply. myID is its position among the rows
+        /// One inspection item as read from the server reply. row is its position among the rows
         /// shown in mainPanel, and Save_Tapped uses it to find the row's input control.
         /// </summary>
         private class insp
@@ -27,7 +27,7 @@ namespace CleaningManager.Views
             public string selectedOption = "";
             public string id = "";
             public string evalid = "";
-            public int myID ;
+            public int row;
         }
         /// <summary>
         /// One dropdown choice of an item.
@@ -89,15 +89,15 @@ namespace CleaningManager.Views
             {
                 szInspectionRows = App.mp.getReturnedRows(szIn);
                 int n = 0;
-                string szTry = "";
+                string szLastInspection = "";
                 // Reselects the inspection last chosen on this device, which is stored by id under
                 // "Inspection".
                 if (Application.Current.Properties.ContainsKey("Inspection"))
-                    szTry = Application.Current.Properties["Inspection"] as string;
+                    szLastInspection = Application.Current.Properties["Inspection"] as string;
                 foreach (string[] rws in szInspectionRows)
                 {
                     cbInspections.Items.Add(rws[0]);
-                    if (szTry == rws[1])
+                    if (szLastInspection == rws[1])
                         cbInspections.SelectedIndex = n;
                     n++;
                 }
@@ -131,14 +131,14 @@ namespace CleaningManager.Views
                 {
                     string szResult = "";
                     int n = 0;
-                    // n counts mainPanel children in order. This works only because HandleGeneral
+                    // n counts mainPanel children in order. This works only because HandleItems
                     // adds nothing but one Grid per shown item and numbers them with the same
                     // count. Adding any other view to mainPanel would shift this match.
                     foreach (View chd in mainPanel.Children)
                     {
                         if (chd.GetType() == typeof(Grid))
                         {
-                            if (n == it.myID)
+                            if (n == it.row)
                             {
                                 Grid gr = (Grid)chd;
                                 foreach (View v in gr.Children)
@@ -200,7 +200,7 @@ namespace CleaningManager.Views
             if (szInspectionRows != null && szInspectionRows.Length > 0)
             {
                 if (cbInspections.SelectedIndex >= 0) {
-                    App.mp.CallServerFunctionRetry("CMInspectionItemsFilled?nID=" + m_szID + "&nEvalID=" + szInspectionRows[cbInspections.SelectedIndex][1], false, this.HandleGeneral, true, "TCMInspectionItemsFilled", m_bOffline);
+                    App.mp.CallServerFunctionRetry("CMInspectionItemsFilled?nID=" + m_szID + "&nEvalID=" + szInspectionRows[cbInspections.SelectedIndex][1], false, this.HandleItems, true, "TCMInspectionItemsFilled", m_bOffline);
                     // Stores the selected id so the next visit to this page reopens the same
                     // inspection.
                     Application.Current.Properties["Inspection"] = szInspectionRows[cbInspections.SelectedIndex][1];
@@ -228,7 +228,7 @@ namespace CleaningManager.Views
             // the server now holds.
             if (szInspectionRows != null && szInspectionRows.Length > 0 && cbInspections.SelectedIndex >= 0)
             {
-                App.mp.CallServerFunctionRetry("CMInspectionItemsFilled?nID=" + m_szID + "&nEvalID=" + szInspectionRows[cbInspections.SelectedIndex][1], false, this.HandleGeneral, true, "TCMInspectionItemsFilled", m_bOffline);
+                App.mp.CallServerFunctionRetry("CMInspectionItemsFilled?nID=" + m_szID + "&nEvalID=" + szInspectionRows[cbInspections.SelectedIndex][1], false, this.HandleItems, true, "TCMInspectionItemsFilled", m_bOffline);
             }
 
             return true;
@@ -237,7 +237,7 @@ namespace CleaningManager.Views
         /// <summary>
         /// Rebuilds mainPanel from the ITEMS reply. The "last" fields prefill each control.
         /// </summary>
-        public bool HandleGeneral(string szIn)
+        public bool HandleItems(string szIn)
         {
             if (szIn != null)
             {
@@ -289,7 +289,7 @@ namespace CleaningManager.Views
                             }
 
                             // Only items of the selected inspection get a row. cnt advances only
-                            // here, so myID equals the Grid's index in mainPanel.
+                            // here, so row equals the Grid's index in mainPanel.
                             if (i.evalid == szInspectionRows[cbInspections.SelectedIndex][1])
                             {
                                 Grid gr = new Grid();
@@ -354,7 +354,7 @@ namespace CleaningManager.Views
                                     gr.Children.Add(en, 1, 0);
                                 }
                                 mainPanel.Children.Add(gr);
-                                i.myID = cnt;
+                                i.row = cnt;
                                 cnt++;
                             }
                         }
