@@ -28,7 +28,6 @@ namespace CleaningManager.Views
 
             m_bLogOut = false;
 #if __ANDROID__
-            Waiter waiter = new Waiter();
             Task.Factory.StartNew(Waiter.run);
 #endif
         }

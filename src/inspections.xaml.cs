@@ -295,8 +295,7 @@ namespace CleaningManager.Views
                                 Grid gr = new Grid();
                                 gr.Margin = new Thickness(0);
                                 gr.ColumnSpacing = 0;
-                                var row0 = new RowDefinition();
-                                gr.RowDefinitions.Add(row0);
+                                gr.RowDefinitions.Add(new RowDefinition());
                                 // Two equal star columns: the description goes on the left and the
                                 // input control on the right.
                                 for (int nn = 0; nn < 2; nn++)
